@@ -36,9 +36,10 @@ public class PluginTests
         ZInput.m_keyDown = KeyCode.None;
         Assert.True(TextInput.IsVisible());
 
-        // Unloading removes every patch.
+        // Unloading removes every patch: on the frame the window closed, a patch would still block.
         Object.Destroy(loader);
-        Assert.Empty(Harmony.GetAllPatchedMethods());
+        Assert.False(TextInput.IsVisible());
+        Assert.False(Harmony.HasAnyPatches(Plugin.Guid));
         Player.m_localPlayer = null;
     }
 }
