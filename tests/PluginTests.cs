@@ -41,5 +41,6 @@ public class PluginTests
         Assert.False(TextInput.IsVisible());
         Assert.False(Harmony.HasAnyPatches(Plugin.Guid));
         Player.m_localPlayer = null;
+        File.Delete(path);
     }
 }
