@@ -114,7 +114,6 @@ public sealed class Host
     private void Login(string name)
     {
         var player = new GameObject(name).AddComponent<Player>();
-        player.m_name = name;
         if (!_saves.TryGetValue(name, out var data)) _saves[name] = data = [];
         player.m_customData = data;
         Player.m_localPlayer = player;

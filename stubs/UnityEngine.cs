@@ -11,7 +11,7 @@ using System.Reflection;
 namespace UnityEngine;
 
 public enum KeyCode { None, Escape, F9, F10 }
-public enum HideFlags { None, HideAndDontSave = 61 }
+public enum HideFlags { None, HideAndDontSave }
 public enum FontStyle { Normal, Bold }
 
 public class Object
@@ -34,8 +34,7 @@ public class Component : Object
     public bool TryGetComponent<T>(out T component) where T : Component => gameObject.TryGetComponent(out component);
 }
 
-public class Behaviour : Component { }
-public class MonoBehaviour : Behaviour { }
+public class MonoBehaviour : Component { }
 
 public class GameObject : Object
 {
@@ -100,8 +99,7 @@ public class RectOffset { }
 
 public struct Matrix4x4
 {
-    public Vector3 scale;
-    public static Matrix4x4 Scale(Vector3 vector) => new() { scale = vector };
+    public static Matrix4x4 Scale(Vector3 vector) => new();
 }
 
 public class GUIStyleState
