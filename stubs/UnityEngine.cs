@@ -20,11 +20,7 @@ public class Object
     public HideFlags hideFlags;
 
     // A destroyed game object runs OnDestroy on each of its components.
-    public static void Destroy(Object obj)
-    {
-        if (obj is GameObject go) go.SendMessage("OnDestroy");
-        else if (obj is Component component) GameObject.Call(component, "OnDestroy");
-    }
+    public static void Destroy(Object obj) => (obj as GameObject)?.SendMessage("OnDestroy");
 }
 
 public class Component : Object
@@ -59,7 +55,7 @@ public class GameObject : Object
         foreach (var component in _components.ToList()) Call(component, methodName);
     }
 
-    internal static void Call(Component component, string methodName) =>
+    private static void Call(Component component, string methodName) =>
         component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, [], null)?.Invoke(component, null);
 }
 
