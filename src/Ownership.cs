@@ -18,7 +18,7 @@ namespace DropCounter;
 // EnemyHud keeps its health bars in a private field, so they are read by reflection.
 internal static class Ownership
 {
-    private static readonly System.Reflection.FieldInfo? Huds = AccessTools.Field(typeof(EnemyHud), "m_huds");
+    private static readonly FieldInfo? Huds = AccessTools.Field(typeof(EnemyHud), "m_huds");
     private static FieldInfo? _hudCharacter;
     private static FieldInfo? _hudName;
 

@@ -113,7 +113,7 @@ internal static class Window
         var tallies = Tracker.Tallies;
         // With "started only", keys of the live pseudo counters and of the saved tallies can
         // overlap, so the set removes duplicates. Otherwise every catalog key is listed.
-        var keys = new HashSet<int>(_startedOnly ? (IEnumerable<int>)[.. CharacterDrop.s_pseudoCounter.Keys, .. tallies.Keys] : catalog.Keys);
+        var keys = new HashSet<int>(_startedOnly ? [.. CharacterDrop.s_pseudoCounter.Keys, .. tallies.Keys] : catalog.Keys);
         var filter = _filter.Trim();
         var rows = new List<Row>();
         foreach (var key in keys)
