@@ -18,7 +18,7 @@ public class Plugin : BaseUnityPlugin
     public const string Name = "DropCounter";
     public const string Version = "1.0.0";
 
-    internal static new ManualLogSource Log = null!;
+    internal static ManualLogSource Log = null!;
     internal static ConfigEntry<KeyCode> ToggleKey = null!;
     internal static ConfigEntry<bool> ShowInventoryButton = null!;
     internal static ConfigEntry<bool> ShowOwnerTag = null!;
