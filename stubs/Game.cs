@@ -215,7 +215,7 @@ public class Localization
 
 public class MessageHud
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { Center }
 
     public static MessageHud instance;
 
